@@ -29,6 +29,8 @@ namespace DorleTor.Camunda.Infrastructures.Models
             BusinessKey = @case.BusinessKey;
             ProcessDefVersion = @case.ProcessDefVersion;
             TenantCode = @case.TenantCode;
+            Group = @case.Group;
+            Owner = @case.Owner;
             Reference = reference;
         }
 
