@@ -176,10 +176,12 @@ namespace Servers
                     collection.AddRange(command["documents"].AsBsonArray.Select(document => WithId(document.AsBsonDocument)));
                     return new BsonDocument("n", command["documents"].AsBsonArray.Count);
                 case "find":
-                    var found = MongoQuery.Sort(collection.Where(document => MongoQuery.Matches(document, Argument(command, "filter"))), Argument(command, "sort"))
+                    var filter = Argument(command, "filter");
+                    var projection = Argument(command, "projection");
+                    var found = MongoQuery.Sort(collection.Where(document => MongoQuery.Matches(document, filter)), Argument(command, "sort"))
                         .Skip(command.GetValue("skip", 0).ToInt32());
                     var limit = Math.Abs(command.GetValue("limit", 0).ToInt32());
-                    return Cursor(key, (limit > 0 ? found.Take(limit) : found).Select(document => MongoQuery.Project(document, Argument(command, "projection"))));
+                    return Cursor(key, (limit > 0 ? found.Take(limit) : found).Select(document => MongoQuery.Project(document, projection)));
                 case "aggregate":
                     return Cursor(key, Aggregate(collection, command["pipeline"].AsBsonArray));
                 case "findAndModify":
