@@ -41,6 +41,7 @@ namespace DorleTor.Camunda.Infrastructures.Serivces
         private readonly IContext _ref;
         private readonly IRepository<Reference<T>> _reference;
         private readonly IRepository<History> _history;
+        private static readonly HttpMessageHandler _handler = new SocketsHttpHandler();
         /// <summary>
         /// Expression-bodied, so the setting is read again on every access rather than cached.
         /// </summary>
@@ -309,7 +310,7 @@ namespace DorleTor.Camunda.Infrastructures.Serivces
                     .Set(x => x.Document, document)
                     .Set(x => x.LastModified, DateTime.Now),
                 ReturnDocument.Before
-            );
+            ) ?? throw new KeyNotFoundException("No reference has the code " + code);
 
             // Diffs the previous document against the new one, and the result becomes the Changes
             // of this History row.
@@ -369,8 +370,8 @@ namespace DorleTor.Camunda.Infrastructures.Serivces
         }
 
         /// <summary>
-        /// Each call builds a new client on a fresh HttpClient, so no connection state is shared
-        /// between calls.
+        /// Each call builds a new client on a fresh HttpClient over one shared handler, so the
+        /// connections are pooled and reused between calls.
         /// </summary>
         protected static CamundaClient GetClient()
         {
@@ -380,7 +381,7 @@ namespace DorleTor.Camunda.Infrastructures.Serivces
         private static HttpClient GetHttpClient()
         {
             // The base address comes from CAMUNDA_URL, read at the moment the client is built.
-            var httpClient = new HttpClient
+            var httpClient = new HttpClient(_handler, false)
             {
                 BaseAddress = new Uri(CAMUNDA_URL)
             };
@@ -394,8 +395,8 @@ namespace DorleTor.Camunda.Infrastructures.Serivces
 
         private static string GetToken()
         {
-            var pass = "demo";
-            var user = "demo";
+            var pass = AppSettings.Instance.Get("CAMUNDA_PASSWORD") ?? "demo";
+            var user = AppSettings.Instance.Get("CAMUNDA_USER") ?? "demo";
 
             // Basic credentials are "user:pass" encoded as UTF-8 and then Base64.
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + pass));

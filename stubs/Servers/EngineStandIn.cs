@@ -2,7 +2,7 @@
  * Stand-in for the Camunda engine's REST API, for the tests and the example: only the two calls
  * that this library makes. POST engine-rest/process-definition/key/{key}/start answers a new
  * process instance, POST engine-rest/task/{id}/complete answers 204, anything else 404. Each call
- * is written to the console and kept in Received.
+ * is written to the console and kept in Received, its Authorization header in Authorization.
  */
 using System;
 using System.Collections.Generic;
@@ -42,6 +42,8 @@ namespace Servers
 
         public List<(string Path, JsonNode Body)> Received { get; } = new List<(string Path, JsonNode Body)>();
 
+        public string Authorization { get; private set; }
+
         private async Task Serve()
         {
             while (true)
@@ -60,6 +62,7 @@ namespace Servers
                     var body = JsonNode.Parse(text);
                     lock (Received)
                     {
+                        Authorization = context.Request.Headers["Authorization"];
                         Received.Add((path, body));
                     }
                     context.Response.StatusCode = start.Success ? 200 : 204;
