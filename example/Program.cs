@@ -1,7 +1,8 @@
 /*
  * Example caller: stores a loan application as a reference, updates it, prints its history,
  * starts a case for it on the engine and prints the pending cases. Reads the same settings as the
- * library: CAMUNDA_CONNECTION_STRING, CAMUNDA_DB_NAME and CAMUNDA_URL.
+ * library: CAMUNDA_CONNECTION_STRING, CAMUNDA_DB_NAME, CAMUNDA_URL, CAMUNDA_USER and
+ * CAMUNDA_PASSWORD.
  */
 using System;
 using System.Collections.Generic;
