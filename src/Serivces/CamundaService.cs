@@ -358,15 +358,12 @@ namespace DorleTor.Camunda.Infrastructures.Serivces
 
         public async Task DeleteCase(string code)
         {
-            // The cast gives the lambda a type so it can be held in var and passed to Delete.
-            var filter = (Expression<Func<CamundaCase, bool>>)(x => x.Code == code);
-            await _context.CamundaCaseRepository.Delete(filter);
+            await _context.CamundaCaseRepository.Delete(x => x.Code == code);
         }
 
         public async Task DeleteTask(string code)
         {
-            var filter = (Expression<Func<CamundaTask, bool>>)(x => x.Code == code);
-            await _context.CamundaTaskRepository.Delete(filter);
+            await _context.CamundaTaskRepository.Delete(x => x.Code == code);
         }
 
         /// <summary>
