@@ -260,9 +260,9 @@ namespace DorleTor.Camunda.Infrastructures.Serivces
                 request.SetVariable(name, obj);
             }
 
-            var incident = await client.ProcessDefinitions.ByKey(code).StartProcessInstance(request);
+            var instance = await client.ProcessDefinitions.ByKey(code).StartProcessInstance(request);
             // The engine's response is only written to the console; callers receive nothing back.
-            System.Console.WriteLine(incident.ToString());
+            System.Console.WriteLine(instance.ToString());
         }
 
         public async Task Complete(string code, Dictionary<string, object> variables)
